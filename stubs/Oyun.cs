@@ -75,7 +75,8 @@ public class Oyun
         pelerin.m_resources = new[] { new Piece.Requirement { m_resItem = deri, m_amount = 4 } };
         oyun.ObjectDB.m_recipes.Add(pelerin);
 
-        // The net scene wakes before the item database, as the game's main scene loads them.
+        // The net scene wakes first, so that the plug-in's ObjectDB.Awake postfix finds it awake,
+        // with its stations named, when it registers the backpacks.
         sahneNesnesi.SetActive(true);
         odbNesnesi.SetActive(true);
 
