@@ -307,7 +307,7 @@ public class ZSyncAnimation : MonoBehaviour
 
 public class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center }
 }
 
 // Effects are sound and particles, which nothing here plays; each Create is counted.
