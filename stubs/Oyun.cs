@@ -29,6 +29,7 @@ public class Oyun
 
     private static readonly HashSet<Assembly> yuklenenler = new HashSet<Assembly>();
     private static Oyun onceki;
+    private static readonly MethodInfo update = AccessTools.Method(typeof(Player), "Update");
 
     public ObjectDB ObjectDB;
     public ZNetScene ZNetScene;
@@ -146,7 +147,6 @@ public class Oyun
     {
         Time.deltaTime = saniye;
         Oyuncu.m_hiz = new Vector3(hiz, 0f, 0f);
-        var update = AccessTools.Method(typeof(Player), "Update");
         update.Invoke(Oyuncu, null);
         update.Invoke(Uzak, null);
     }
