@@ -205,12 +205,18 @@ public class Oyun
         return true;
     }
 
-    /// <summary>Logging out and in: the inventory is saved, then loaded into a new 8 by 4 one.</summary>
+    /// <summary>
+    /// Logging out and in: the inventory is saved and the player destroyed; a new player then loads
+    /// the inventory into a new 8 by 4 one before its first frame.
+    /// </summary>
     public void Yeniden()
     {
         var paket = new ZPackage();
         Oyuncu.GetInventory().Save(paket);
         paket.SetPos(0);
+        var zdo = Oyuncu.GetComponent<ZNetView>().m_zdo;
+        UnityEngine.Object.Destroy(Oyuncu.gameObject);
+        Oyuncu = Player.m_localPlayer = OyuncuKur("Player", zdo);
         var yeni = new Inventory(8, 4);
         yeni.Load(paket, true);
         Oyuncu.m_inventory = yeni;
