@@ -422,9 +422,10 @@ namespace QuaveMex
 
         /// <summary>
         /// Toggles a backpack for the local player only; other humanoids and other items go through
-        /// the game's UseItem. Unequipping is refused while any item sits in a row past the base 4.
-        /// Equipping clears m_equipped on every other backpack first, and the grid is resized right
-        /// away rather than waiting for the next Update.
+        /// the game's UseItem. Unequipping is refused while any item sits in a row past the base 4,
+        /// and equipping while any sits past the new backpack's rows. Equipping clears m_equipped on
+        /// every other backpack first, and the grid is resized right away rather than waiting for
+        /// the next Update.
         /// </summary>
         [HarmonyPatch(typeof(Humanoid), "UseItem")]
         [HarmonyPrefix]
@@ -448,6 +449,13 @@ namespace QuaveMex
             }
             else
             {
+                Player p = __instance as Player;
+                // The new backpack's rows must still hold every item, as when unequipping.
+                if (p != null && AltSatirlardaEsyaVarMi(p.GetInventory(), 4 + Cantalar[seviye - 1].EkSatir))
+                {
+                    p.Message(MessageHud.MessageType.Center, "Cantayi cikarmak icin once ek satirlardaki esyalari bosaltin!");
+                    return false;
+                }
                 foreach (var i in inventory.GetAllItems())
                 {
                     if (i != item && CantaSeviyesiBul(i) > 0 && i.m_equipped)
@@ -498,7 +506,8 @@ namespace QuaveMex
         /// Sets the grid height to 4 + EkSatir of the equipped backpack and moves the inventory
         /// panel's bottom edge down to make room. It runs every frame for the local player, so each
         /// write happens only when a value differs. Example: EkSatir 3 with element spacing 70 puts
-        /// the bottom offset at baseline - 210; with no backpack it goes back to the baseline.
+        /// the bottom offset at baseline - 210; with no backpack it goes back to the baseline. The
+        /// grid never shrinks past a row that holds an item.
         /// </summary>
         private static void EnvanterBoyutunuGuncelle(Player p)
         {
@@ -515,6 +524,13 @@ namespace QuaveMex
             int hedef = normal + ekSatir;
 
             var inv = p.GetInventory();
+            // Rows that still hold items stay, such as after the backpack left the inventory, so no
+            // item ends up outside the grid.
+            if (hedef < inv.GetHeight() && AltSatirlardaEsyaVarMi(inv, hedef))
+            {
+                hedef = inv.GetHeight();
+                ekSatir = hedef - normal;
+            }
             // Setting the height only when it differs avoids repeated SetHeight calls, since this
             // runs every frame.
             if (inv.GetHeight() != hedef)
@@ -584,7 +600,8 @@ namespace QuaveMex
 
         /// <summary>
         /// Tier of the model attached to the local player, with 0 meaning none; the model is
-        /// rebuilt only when the equipped tier differs from this.
+        /// rebuilt when the equipped tier differs from this, or when it went with the player object
+        /// it was on, such as after logging in again.
         /// </summary>
         private static int aktifSirtSeviyesi = 0;
         private static GameObject aktifSirtModeli;
@@ -664,7 +681,7 @@ namespace QuaveMex
                 }
             }
 
-            if (seviye != aktifSirtSeviyesi)
+            if (seviye != aktifSirtSeviyesi || (seviye > 0 && aktifSirtModeli == null))
             {
                 aktifSirtSeviyesi = seviye;
                 if (aktifSirtModeli != null)

@@ -115,6 +115,41 @@ namespace QuaveMex.Tests
         }
 
         [Fact]
+        public void Ek_satirdaki_esyaya_yer_birakmayan_cantaya_gecilmez()
+        {
+            oyun.Ver("QuaveMex_Lv6", 1);
+            oyun.Ver("QuaveMex_Lv1", 1);
+            oyun.Ver("QuaveMex_Lv4", 1);
+            oyun.Kullan("QuaveMex_Lv6");
+            oyun.Ver("Tankard", 1);
+            oyun.Tasi("Tankard", 0, 7);
+
+            oyun.Kullan("QuaveMex_Lv1");
+            Assert.Equal((true, false, 10), (oyun.Bul("QuaveMex_Lv6").m_equipped, oyun.Bul("QuaveMex_Lv1").m_equipped, Envanter.GetHeight()));
+            Assert.Equal("Cantayi cikarmak icin once ek satirlardaki esyalari bosaltin!", Assert.Single(oyun.Oyuncu.m_mesajlar));
+
+            oyun.Kullan("QuaveMex_Lv4");
+            Assert.Equal((true, 8), (oyun.Bul("QuaveMex_Lv4").m_equipped, Envanter.GetHeight()));
+        }
+
+        [Fact]
+        public void Canta_envanterden_gidince_esyali_ek_satirlar_bosalana_dek_kalir()
+        {
+            oyun.Ver("QuaveMex_Lv2", 1);
+            oyun.Kullan("QuaveMex_Lv2");
+            oyun.Ver("Tankard", 1);
+            oyun.Tasi("Tankard", 0, 5);
+
+            Envanter.RemoveItem("$dorvovik_bp_2", 1);
+            oyun.Kare(0.02f, 0f);
+            Assert.Equal((6, 6, -120f), (Envanter.GetHeight(), oyun.Gui.m_playerGrid.m_height, oyun.Gui.m_player.offsetMin.y));
+
+            oyun.Tasi("Tankard", 7, 0);
+            oyun.Kare(0.02f, 0f);
+            Assert.Equal((4, 4, 20f), (Envanter.GetHeight(), oyun.Gui.m_playerGrid.m_height, oyun.Gui.m_player.offsetMin.y));
+        }
+
+        [Fact]
         public void Diger_esya_ve_diger_karakter_oyunun_kendi_kullanimina_gider()
         {
             oyun.Ver("CapeDeerHide", 1);
@@ -193,10 +228,13 @@ namespace QuaveMex.Tests
             oyun.Kullan("QuaveMex_Lv2");
             oyun.Ver("Tankard", 1);
             oyun.Tasi("Tankard", 0, 5);
+            oyun.Kare(0.02f, 0f);
             oyun.Yeniden();
 
             Assert.Equal(6, Envanter.GetHeight());
             Assert.Equal(new Vector2i(0, 5), oyun.Bul("Tankard").m_gridPos);
+            oyun.Kare(0.02f, 0f);
+            Assert.Equal("QuaveMex3D_Lv2", Oyun.SirtModeli(oyun.Oyuncu).name);
         }
     }
 }
