@@ -174,7 +174,7 @@ namespace QuaveMex
         /// Returns the first equipped backpack in inventory order, or null. CantaKusanVeyaCikar
         /// unequips the others when one is equipped, so for the local player there is at most one.
         /// </summary>
-        public static ItemDrop.ItemData KusaniilmisCantayiBul(Player p)
+        public static ItemDrop.ItemData KusanilmisCantayiBul(Player p)
         {
             if (p == null || p.GetInventory() == null) return null;
             foreach (var item in p.GetInventory().GetAllItems())
@@ -512,7 +512,7 @@ namespace QuaveMex
         private static void EnvanterBoyutunuGuncelle(Player p)
         {
             if (p == null || p.GetInventory() == null) return;
-            var cantaItem = KusaniilmisCantayiBul(p);
+            var cantaItem = KusanilmisCantayiBul(p);
             int ekSatir = 0;
             if (cantaItem != null)
             {
@@ -585,7 +585,7 @@ namespace QuaveMex
             if (!ModAktif.Value) return;
             if (__instance == null) return;
 
-            var cantaItem = KusaniilmisCantayiBul(__instance);
+            var cantaItem = KusanilmisCantayiBul(__instance);
             if (cantaItem == null) return;
 
             int seviye = CantaSeviyesiBul(cantaItem);
@@ -668,7 +668,7 @@ namespace QuaveMex
 
             EnvanterBoyutunuGuncelle(__instance);
 
-            var cantaItem = KusaniilmisCantayiBul(__instance);
+            var cantaItem = KusanilmisCantayiBul(__instance);
             int seviye = cantaItem != null ? CantaSeviyesiBul(cantaItem) : 0;
 
             var netView = __instance.GetComponent<ZNetView>();
