@@ -628,7 +628,6 @@ namespace QuaveMex
         private static readonly Dictionary<int, GameObject> uzakOyuncuModelleri = new Dictionary<int, GameObject>();
 
         [HarmonyPatch(typeof(Player), "Update")]
-        [HarmonyPatch(typeof(Player), "Update")]
         [HarmonyPostfix]
         static void SirtModeliniGuncelle(Player __instance)
         {
