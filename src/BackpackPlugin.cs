@@ -221,8 +221,8 @@ namespace QuaveMex
         {
             // The cape is the preferred template and the belt is the fallback; if neither exists,
             // nothing is registered and no names are added.
-            GameObject kaynakBelt = odb.GetItemPrefab("CapeDeerHide") ?? odb.GetItemPrefab("BeltStrength");
-            if (kaynakBelt == null) return;
+            GameObject kaynakPrefab = odb.GetItemPrefab("CapeDeerHide") ?? odb.GetItemPrefab("BeltStrength");
+            if (kaynakPrefab == null) return;
 
             if (cantaHavuzu == null)
             {
@@ -243,7 +243,7 @@ namespace QuaveMex
                 GameObject cantaPrefab = odb.GetItemPrefab(canta.PrefabAdi);
                 if (cantaPrefab == null)
                 {
-                    cantaPrefab = UnityEngine.Object.Instantiate(kaynakBelt, cantaHavuzu.transform);
+                    cantaPrefab = UnityEngine.Object.Instantiate(kaynakPrefab, cantaHavuzu.transform);
                     cantaPrefab.name = canta.PrefabAdi;
                     var itemDrop = cantaPrefab.GetComponent<ItemDrop>();
                     // Pointing the drop prefab at the clone lets CantaSeviyesiBul find the tier
@@ -360,10 +360,10 @@ namespace QuaveMex
         {
             if (!ModAktif.Value || __instance == null || player == null) return true;
 
-            var recipeTrav = Traverse.Create(__instance).Field("m_craftRecipe").GetValue<Recipe>();
-            if (recipeTrav == null || recipeTrav.m_item == null) return true;
+            var recipe = Traverse.Create(__instance).Field("m_craftRecipe").GetValue<Recipe>();
+            if (recipe == null || recipe.m_item == null) return true;
 
-            int seviye = CantaSeviyesiBul(recipeTrav.m_item.m_itemData);
+            int seviye = CantaSeviyesiBul(recipe.m_item.m_itemData);
             if (seviye == 0) return true;
 
             var upgradeItem = Traverse.Create(__instance).Field("m_craftUpgradeItem").GetValue<ItemDrop.ItemData>();
@@ -371,7 +371,7 @@ namespace QuaveMex
 
             // With the no-cost cheat on, the requirement check is skipped; otherwise missing
             // materials cancel the craft and nothing is consumed.
-            if (!player.NoCostCheat() && !player.HaveRequirements(recipeTrav, false, reqLevel, 1))
+            if (!player.NoCostCheat() && !player.HaveRequirements(recipe, false, reqLevel, 1))
             {
                 return false;
             }
@@ -394,8 +394,8 @@ namespace QuaveMex
                 }
                 // The clone's drop prefab is set to the recipe prefab so that the new item is
                 // detected as a backpack by its name.
-                var newItem = recipeTrav.m_item.m_itemData.Clone();
-                newItem.m_dropPrefab = recipeTrav.m_item.gameObject;
+                var newItem = recipe.m_item.m_itemData.Clone();
+                newItem.m_dropPrefab = recipe.m_item.gameObject;
                 newItem.m_quality = 1;
                 newItem.m_durability = newItem.GetMaxDurability();
                 player.GetInventory().AddItem(newItem);
@@ -405,7 +405,7 @@ namespace QuaveMex
             {
                 // Resources are taken only after the item has been created or upgraded, at the
                 // same reqLevel used for the check.
-                player.ConsumeResources(recipeTrav.m_resources, reqLevel, -1, 1);
+                player.ConsumeResources(recipe.m_resources, reqLevel, -1, 1);
             }
 
             var effects = Traverse.Create(__instance).Field("m_craftEffects").GetValue<EffectList>();
@@ -613,8 +613,8 @@ namespace QuaveMex
         /// </summary>
         private static Transform SirtKemigiBul(Transform kok)
         {
-            var doncler = kok.GetComponentsInChildren<Transform>(true);
-            foreach (var t in doncler)
+            var kemikler = kok.GetComponentsInChildren<Transform>(true);
+            foreach (var t in kemikler)
             {
                 if (t.name == "Spine2" || t.name == "Spine1") return t;
             }
